@@ -1,0 +1,7 @@
+namespace AsyncHandlerManager.HTTPProvider.Models;
+/// <summary>
+/// Has no members, so it serializes as an empty JSON object.
+/// </summary>
+public class PushData
+{
+}
