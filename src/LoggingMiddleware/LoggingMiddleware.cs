@@ -281,7 +281,7 @@ namespace LoggingMiddleware
                                                                 Dictionary<ExcludeParam, List<ValueMaskOption>> excludeData)
         {
             // A header name matches case-insensitively against the first rule with that name.
-            // Replace stores the mask. Delete leaves the header out entirely. Unmatched headers
+            // Replace stores the mask. Remove leaves the header out entirely. Unmatched headers
             // are copied as they are.
             var headers = new HeaderDictionary();
             httpContext.Request.Headers.ToList().ForEach(h =>
@@ -401,9 +401,9 @@ namespace LoggingMiddleware
                             {
                                 token.Replace(value.Mask);
                             }
-                            else if(value.ExcludeAction == ExcludeAction.Delete)
+                            else if(value.ExcludeAction == ExcludeAction.Remove)
                             {
-                                // Delete keeps the key and sets its value to null. It does not
+                                // Remove keeps the key and sets its value to null. It does not
                                 // remove the property.
                                 token.Replace(JValue.CreateNull());
                             }
@@ -442,7 +442,7 @@ namespace LoggingMiddleware
                             {
                                 token.Replace(value.Mask);
                             }
-                            else if (value.ExcludeAction == ExcludeAction.Delete)
+                            else if (value.ExcludeAction == ExcludeAction.Remove)
                             {
                                 token.Replace(JValue.CreateNull());
                             }

@@ -1,5 +1,4 @@
 using RennoVik.SSO.Configuration.Enums;
-using RennoVik.SSO.Utils.Attributes;
 using System.Collections.Generic;
 
 namespace RennoVik.SSO.Utils.Extensions

@@ -1,0 +1,7 @@
+namespace RennoVik.SSO.Data.Abstracts
+{
+    public abstract class DisplayOrderModel : BaseEntityModel
+    {
+        public int DisplayOrder { get; set; }
+    }
+}
