@@ -11,6 +11,7 @@ namespace GameCore.Utils
         public WriteLocker(ReaderWriterLockSlim locker)
         {
             _locker = locker;
+            _locker.EnterWriteLock();
         }
 
 
@@ -28,6 +29,9 @@ namespace GameCore.Utils
             if (disposed)
                 return;
 
+            // A lock is released only by the thread that holds it, so the finalizer leaves it.
+            if (disposing)
+                _locker.ExitWriteLock();
             disposed = true;
         }
 

@@ -9,7 +9,7 @@ public abstract class AsyncObject
     /// </summary>
     public string ToJson()
     {
-        return JsonSerializer.Serialize(this);
+        return JsonSerializer.Serialize(this, GetType());
     }
 
     public T? FromJson<T>(string json)

@@ -153,7 +153,7 @@ namespace RennoVik.SSO.Utils
         }
 
         /// <summary>
-        /// Builds the request URL from input: a ParamsOnlyValues sequence is joined with "/", any
+        /// Builds the request URL from input: each ParamsOnlyValues value follows the endpoint after a "/", any
         /// other type becomes "?Name=Value&amp;..." from its public properties. Values are appended
         /// as given.
         /// </summary>
@@ -170,7 +170,7 @@ namespace RennoVik.SSO.Utils
                     typeof(IEnumerable<ParamsOnlyValues>).GetGenericTypeDefinition())
                 {
                     querasdtring = (input as IEnumerable<ParamsOnlyValues>)?.Select(s => s.Value);
-                    querystring = querasdtring != null ? string.Join("/", querasdtring) : string.Empty;
+                    querystring = querasdtring != null ? string.Concat(querasdtring.Select(s => "/" + s)) : string.Empty;
                 }
                 else
                 {

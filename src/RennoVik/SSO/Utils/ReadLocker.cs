@@ -12,6 +12,7 @@ namespace RennoVik.SSO.Utils
         public ReadLocker(ReaderWriterLockSlim locker)
         {
             this._locker = locker;
+            this._locker.EnterReadLock();
         }
 
         public void Dispose()
@@ -29,6 +30,9 @@ namespace RennoVik.SSO.Utils
             if (disposed)
                 return;
 
+            // A lock is released only by the thread that holds it, so the finalizer leaves it.
+            if (disposing)
+                _locker.ExitReadLock();
             disposed = true;
         }
         ~ReadLocker()
