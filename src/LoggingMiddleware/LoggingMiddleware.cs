@@ -594,4 +594,19 @@ namespace LoggingMiddleware
             return stringBuilder.ToString();
         }
     }
+
+    public static class LoggingMiddlewareExtensions
+    {
+        /// <summary>
+        /// Adds the request logging middleware with the options the action builds. Each request is
+        /// logged once the middleware after it in the pipeline has run.
+        /// </summary>
+        public static IApplicationBuilder UseLoggingMiddleware(this IApplicationBuilder app, Action<LoggingMiddlewareOptions> options)
+        {
+            var loggingOptions = new LoggingMiddlewareOptions();
+            options?.Invoke(loggingOptions);
+
+            return app.UseMiddleware<LoggingMiddleware>(loggingOptions);
+        }
+    }
 }
