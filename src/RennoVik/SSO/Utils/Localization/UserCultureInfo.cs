@@ -155,9 +155,12 @@ namespace RennoVik.SSO.Utils.Localization
             return TimeZoneInfo.ConvertTime(DateTime.UtcNow, TimeZone);
         }
 
+        /// <summary>
+        /// Reads the value as the user's time, unless it is UTC already.
+        /// </summary>
         public DateTime GetUtcTime(DateTime datetime)
         {
-            return TimeZoneInfo.ConvertTime(datetime, TimeZone).ToUniversalTime();
+            return datetime.Kind == DateTimeKind.Utc ? datetime : TimeZoneInfo.ConvertTimeToUtc(DateTime.SpecifyKind(datetime, DateTimeKind.Unspecified), TimeZone);
         }
     }
 

@@ -47,7 +47,7 @@ namespace RennoVik.SSO.Utils.User
                 var csv = reader.ReadToEnd();
                 // Splitting on both '\n' and '\r' with RemoveEmptyEntries drops blank lines, so
                 // row indexes count only non-empty lines.
-                lines = csv.Split(new[] { '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries).Skip(startRowOffset);
+                lines = csv.Split(new[] { '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
                 var props = typeof(T).GetProperties().Select(prop =>
                 {
                     // A Display name lets a header match the display text; properties without one
