@@ -1,0 +1,69 @@
+using Microsoft.Extensions.Caching.Memory;
+using RennoVik.SSO.Utils.Cache;
+using RennoVik.SSO.Utils.CacheHelpers;
+
+namespace Tests;
+
+public class CacheTests
+{
+    public class Counter : ICachable
+    {
+        public int Stored { get; private set; }
+        public bool IsCacheValid => true;
+        public void Store() => Stored++;
+    }
+
+    public class Product
+    {
+        public int? Id { get; set; }
+        public int? LanguageId { get; set; }
+    }
+
+    [Fact]
+    public void MemoryRepository_allocates_once_until_the_item_is_forgotten()
+    {
+        var repository = new MemoryRepository<Counter>();
+        var allocations = 0;
+        Func<object, Counter> allocate = key => { allocations++; return new Counter(); };
+
+        using (var item = repository.Get(1, allocate))
+        {
+            item.Store();
+            Assert.Equal(1, item.Item.Stored);
+        }
+        using (var item = repository.Get(1, allocate))
+        {
+            Assert.Equal((1, 1), (allocations, item.Item.Stored));
+            item.Forget();
+        }
+        using (repository.Get(1, allocate)) { }
+        repository.Forget(1);
+        using (repository.Get(1, allocate)) { }
+
+        Assert.Equal(3, allocations);
+    }
+
+    [Fact]
+    public void A_failed_allocation_gives_no_item_and_frees_the_key()
+    {
+        var repository = new MemoryRepository<Counter>();
+
+        Assert.Null(repository.Get("k", key => null));
+        using var item = repository.Get("k", key => new Counter());
+        Assert.NotNull(item.Item);
+    }
+
+    [Fact]
+    public void Cache_keys_are_the_type_the_id_and_the_language()
+    {
+        var cache = new MemoryCache(new MemoryCacheOptions());
+        var product = new Product { Id = 42, LanguageId = 1 };
+
+        cache.AddOrUpdateEntityToCache(product);
+
+        Assert.Equal("Tests.CacheTests+Product42_1", cache.GetCacheKey<Product>(42, 1));
+        Assert.Same(product, cache.Get(cache.GetCacheKey<Product>(42, 1)));
+        Assert.Equal("Tests.CacheTests+Product3", cache.GetCacheKey(new Product { LanguageId = 3 }));
+        Assert.Equal("Tests.CacheTests+Product3", cache.GetCacheKey(typeof(Product), null, 3));
+    }
+}
