@@ -25,6 +25,8 @@ public class LoggingMiddlewareTests
         app.Run(async context =>
         {
             var body = await new StreamReader(context.Request.Body).ReadToEndAsync();
+            if (context.Request.Path.StartsWithSegments("/fail"))
+                context.Response.StatusCode = 500;
             await context.Response.WriteAsync(context.Request.Path + " " + body);
         });
     });
@@ -86,5 +88,17 @@ public class LoggingMiddlewareTests
 
         Assert.Equal("{\"pin\":\"***\"}", TestLog.Text(Assert.Single(Logged("/api/login/" + id)), "Request"));
         Assert.Equal("{\"pin\":\"1234\"}", TestLog.Text(Assert.Single(Logged("/api/other/" + id)), "Request"));
+    }
+
+    [Fact]
+    public async Task A_failed_request_is_logged_at_error_level_with_its_status()
+    {
+        var path = "/fail/" + Guid.NewGuid().ToString("N");
+        await using var app = await StartApp();
+
+        await Post(app, path, "{}");
+
+        var line = Assert.Single(Logged(path));
+        Assert.Equal((Serilog.Events.LogEventLevel.Error, "500"), (line.Level, TestLog.Text(line, "StatusCode")));
     }
 }

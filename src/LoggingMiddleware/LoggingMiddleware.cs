@@ -79,6 +79,11 @@ namespace LoggingMiddleware
 
                     await _next(httpContext);
 
+                    // The status is known only once the pipeline has run.
+                    statusCode = httpContext.Response.StatusCode;
+                    logLevel = statusCode > 499 ? LogEventLevel.Error : LogEventLevel.Information;
+                    log = logLevel == LogEventLevel.Error ? LogForErrorContext(httpContext) : Log;
+
                     // Measured right after the pipeline returns, so the copy to the client is not
                     // counted.
                     elapsedMs = GetElapsedMilliseconds(start, Stopwatch.GetTimestamp());
