@@ -2,6 +2,9 @@ using RennoVik.SSO.Utils;
 
 namespace Tests;
 
+// The locks belong to the thread that takes them, so these tests block instead of awaiting.
+#pragma warning disable xUnit1031
+
 public class LockTests
 {
     [Fact]
