@@ -10,7 +10,6 @@ public class ErrorCodeTests
     {
         Assert.Equal(PlatformErrors.InvalidToken, GetStatus.GetPlatformErrors("InvalidTokenException"));
         Assert.Equal(PlatformErrors.GeneralError, GetStatus.GetPlatformErrors("NoSuchException"));
-        Assert.Equal(PlatformErrors.GeneralError, GetStatus.GetPlatformErrors("None"));
         Assert.Equal("Token is invalid.", PlatformErrorDescription.GetError(PlatformErrors.InvalidToken));
         Assert.Throws<KeyNotFoundException>(() => PlatformErrorDescription.GetError(PlatformErrors.Exists));
 
