@@ -47,6 +47,7 @@ public class FileHelperTests : IDisposable
 
         Assert.Matches(@"^docs/\d+\.pdf$", saved);
         Assert.Equal("pdf", File.ReadAllText(Path.Combine(root, saved)));
+        Assert.Matches(@"^\d+\.pdf$", await upload.MoveUploadedFile(null));
     }
 
     [Fact]
@@ -78,14 +79,15 @@ public class FileHelperTests : IDisposable
     {
         var source = Path.Combine(root, "source");
         var target = Path.Combine(root, "target");
-        Write(Path.Combine(source, "sub", "a.txt"), "a");
+        Write(Path.Combine(source, "sub", "deeper", "a.txt"), "a");
         Write(Path.Combine(target, "old", "stale.txt"));
         FileHelper.CheckOrCreateDirectory(Path.Combine(source, "empty"));
 
         FileHelper.CopyAllFiles(source, target);
+        FileHelper.CopyAllFiles(source, target);
 
-        Assert.Equal(new[] { Path.Combine(target, "sub", "a.txt") }, Directory.GetFiles(target, "*", SearchOption.AllDirectories));
-        Assert.Equal("a", File.ReadAllText(Path.Combine(target, "sub", "a.txt")));
+        Assert.Equal(new[] { Path.Combine(target, "sub", "deeper", "a.txt") }, Directory.GetFiles(target, "*", SearchOption.AllDirectories));
+        Assert.Equal("a", File.ReadAllText(Path.Combine(target, "sub", "deeper", "a.txt")));
     }
 
     [Fact]

@@ -40,8 +40,8 @@ namespace RennoVik.SSO.Utils.Files
             }
 
             // The returned path is relative to BasePath and uses forward slashes, e.g.
-            // "docs/<ms>.pdf". It is only the file name when fileDirectory is empty.
-            return Path.Combine(fileDirectory, fileName).Replace(Path.DirectorySeparatorChar, '/');
+            // "docs/<ms>.pdf". It is only the file name when fileDirectory is null or empty.
+            return Path.Combine(fileDirectory ?? "", fileName).Replace(Path.DirectorySeparatorChar, '/');
         }
 
         /// <summary>
@@ -196,7 +196,7 @@ namespace RennoVik.SSO.Utils.Files
                 }
 
                 // удаляем все директории
-                foreach (DirectoryInfo dir in targetDirInfo.GetDirectories("*", SearchOption.AllDirectories))
+                foreach (DirectoryInfo dir in targetDirInfo.GetDirectories("*", SearchOption.TopDirectoryOnly))
                 {
                     dir.Delete(true);
                 }
