@@ -63,6 +63,8 @@ public class HttpHelperTests
         var put = new JsonCallFormatter().Deserialize<Echo>(await http.CallAsync("items", new Input("m"), HttpMethod.PUT, "application/json"));
         Assert.Equal(("PUT", "{\"Name\":\"m\"}"), (put.Method, put.Body));
         Assert.Equal(HttpStatusCode.OK, http.GetStatusCode);
+        using var bare = new HttpHelper("", new JsonCallFormatter(), null);
+        Assert.Contains("\"PUT\"", await bare.CallAsync(app.Url() + "/items", new Input("m"), HttpMethod.PUT, "application/json"));
 
         var queried = await http.CallAsync<Input, Echo>("items", new Input("q"), HttpMethod.GET, "application/json", null, null);
         Assert.Equal(("/items", "?Name=q"), (queried.Path, queried.Query));

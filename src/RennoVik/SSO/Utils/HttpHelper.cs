@@ -423,7 +423,7 @@ namespace RennoVik.SSO.Utils
                         new StringContent(requestformatter?.Serialize(input) ?? formatter.Serialize(input), Encoding.UTF8, mediaType));
                     break;
                 case HttpMethod.PUT:
-                    res = await client.PutAsync(RequestPath.Combine(baseUrl, endpoint),
+                    res = await client.PutAsync(jerz,
                         new StringContent(requestformatter?.Serialize(input) ?? formatter.Serialize(input), Encoding.UTF8, mediaType));
                     break;
 
