@@ -1,5 +1,6 @@
 using AsyncHandlerManager.HTTPProvider.Abstractions;
 using AsyncHandlerManager.RMQProvider.Abstractions;
+using AsyncHandlerManager.RMQProvider.Constants;
 using AsyncHandlerManager.RMQProvider.Enums;
 using AsyncHandlerManager.RMQProvider.Extensions;
 using AsyncHandlerManager.RMQProvider.Interfaces;
@@ -61,7 +62,13 @@ public class RabbitTests
 
     public class RequeueConsumer(IRabbitSubscribeManager manager, ILoggerFactory loggerFactory, Inbox inbox) : Consumer<string>(manager, loggerFactory, inbox)
     {
-        protected override void Settle(MessageReceivedEventArgs<AsyncRequestData<string>> e) => e.Requeue();
+        protected override void Settle(MessageReceivedEventArgs<AsyncRequestData<string>> e)
+        {
+            // The first delivery was published with no headers at all.
+            if (e.GetRetryCount() == MaxRetryCount)
+                e.AddHeader(BasicPropertiesNames.DelayTime, BasicPropertiesValues.DelayTimeValue);
+            e.Requeue();
+        }
     }
 
     public class NumberConsumer(IRabbitSubscribeManager manager, ILoggerFactory loggerFactory, Inbox inbox) : Consumer<int>(manager, loggerFactory, inbox)

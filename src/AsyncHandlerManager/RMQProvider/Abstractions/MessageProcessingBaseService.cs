@@ -237,11 +237,13 @@ public abstract class MessageProcessingBaseService<TRequest, TResponse> : Backgr
         /// </summary>
         public void AddHeader(BasicPropertiesNames key, BasicPropertiesValues value)
         {
+            this.BasicProperties.Headers = this.BasicProperties.Headers ?? new Dictionary<string, object>();
             this.BasicProperties.Headers.Add(EnumHelper<BasicPropertiesNames>.GetStringValue(key), EnumHelper<BasicPropertiesValues>.GetStringValue(value));
         }
 
         public void AddHeader(BasicPropertiesNames key, object value)
         {
+            this.BasicProperties.Headers = this.BasicProperties.Headers ?? new Dictionary<string, object>();
             this.BasicProperties.Headers.Add(EnumHelper<BasicPropertiesNames>.GetStringValue(key), value);
         }
 
