@@ -16,6 +16,7 @@ public class CLoggerTests
         Assert.True(page.Total >= 2);
         Assert.Equal($"Warn second {id}", page.Data.Single().RenderMessage());
         Assert.Equal(LogEventLevel.Warning, page.Data.Single().Level);
+        Assert.Equal("\"Tests.CLoggerTests\"", page.Data.Single().Properties["SourceContext"].ToString());
         Assert.Equal($"Info first {id}", CLogger.Read(null, null, 2, 1).Data.Single().RenderMessage());
     }
 

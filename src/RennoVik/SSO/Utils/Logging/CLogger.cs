@@ -82,8 +82,11 @@ namespace RennoVik.SSO.Utils.Logging
         /// </summary>
         public static void Fatal(Exception ex, string message, params object[] args)
         {
-            WriteLogger.ForContext(GetCallingType());
-            WriteLogger.Fatal(ex, message, args);
+            lock (syncRoot)
+            {
+                WriteLogger.ForContext(GetCallingType());
+                WriteLogger.Fatal(ex, message, args);
+            }
         }
 
         public static void Error(Exception ex, string message, params object[] args)
@@ -169,8 +172,8 @@ namespace RennoVik.SSO.Utils.Logging
 
         private static Type GetCallingType()
         {
-            // Skips this frame and the one that called it, then takes the first frame with a
-            // declaring type. Returns object when no frame has one.
+            // Skips this frame and the one that called it, then takes the first frame whose
+            // declaring type is outside CLogger. Returns object when no frame has one.
             StackFrame[] frames = new StackTrace(2, fNeedFileInfo: true).GetFrames();
             if (frames != null)
             {
@@ -178,7 +181,7 @@ namespace RennoVik.SSO.Utils.Logging
                 foreach (StackFrame stackFrame in frames)
                 {
                     declaringType = stackFrame.GetMethod().DeclaringType;
-                    if (declaringType != (Type)null)
+                    if (declaringType != (Type)null && declaringType != typeof(CLogger))
                     {
                         return declaringType;
                     }
