@@ -25,8 +25,8 @@ public class CsvTests
     [Fact]
     public void Rows_map_by_header_and_display_name_into_typed_cells()
     {
-        var rows = Csv("exported today\r\nFull name,Age,Born,Left,Active,Level,Score\r\n Ann ,30,2001-02-03,,true,2,1.5\nBob,x,61,never,no,y,\n")
-            .CsvToList<Row>(startRowOffset: 1);
+        var rows = Csv("exported today\r\nFull name,Age,Born,Left,Active,Level,Score\r\n Ann ,30,2001-02-03,,true,2,1.5\nBob,x,61,never,no,y,\nTOTAL,2\n")
+            .CsvToList<Row>(startRowOffset: 1, endRowOffset: 1);
 
         Assert.Equal(2, rows.Count);
         Assert.Equal(("Ann", 30, new DateTime(2001, 2, 3), true, Level.High, 1.5m), (rows[0].Name, rows[0].Age, rows[0].Born, rows[0].Active, rows[0].Level, rows[0].Score));

@@ -72,7 +72,7 @@ namespace RennoVik.SSO.Utils.User
                 // The header row fixes the column count. Empty input makes ElementAt throw, and a
                 // data row with fewer fields throws IndexOutOfRangeException, which is not caught.
                 var columnsInFirstRow = lines.ElementAt(firstRow).Split(delimeter).Length; // coloumn count
-                var totalRowCount = lines.Count();
+                var totalRowCount = lines.Count() - endRowOffset;
 
                 for (int column = startColumnOffset; column < columnsInFirstRow; column++)
                 {
