@@ -60,9 +60,11 @@ public class CacheTests
         var product = new Product { Id = 42, LanguageId = 1 };
 
         cache.AddOrUpdateEntityToCache(product);
+        cache.AddOrUpdateEntityToCache("product-of-the-day", product);
 
         Assert.Equal("Tests.CacheTests+Product42_1", cache.GetCacheKey<Product>(42, 1));
         Assert.Same(product, cache.Get(cache.GetCacheKey<Product>(42, 1)));
+        Assert.Same(product, cache.Get("product-of-the-day"));
         Assert.Equal("Tests.CacheTests+Product3", cache.GetCacheKey(new Product { LanguageId = 3 }));
         Assert.Equal("Tests.CacheTests+Product3", cache.GetCacheKey(typeof(Product), null, 3));
     }

@@ -23,7 +23,7 @@ namespace RennoVik.SSO.Utils.CacheHelpers
         {
             if (entity != null)
             {
-                var chacheKey = _memoryCache.GetCacheKey(entity);
+                var chacheKey = key;
                 _memoryCache.Set(chacheKey, entity, new MemoryCacheEntryOptions().SetAbsoluteExpiration(TimeSpan.FromMinutes(15)));
             }
         }
