@@ -48,7 +48,7 @@ namespace RennoVik.SSO.Utils.Cache
             catch (Exception)
             {
                 SemaphoreSlim outValue= null;
-                _locks.TryRemove(key,out outValue);
+                _locks.TryRemove(generatedKey,out outValue);
             }
 
             // Null when MemItem construction threw, because the exception is swallowed above.
