@@ -97,6 +97,7 @@ public abstract class MessageProcessingBaseService<TRequest, TResponse> : Backgr
     private void Channel_CallbackException(object? sender, CallbackExceptionEventArgs e)
     {
         var t = CallbackExceptionEventArgs.Build(e.Exception, e.Detail);
+        logger.LogError(t.Exception, string.Empty);
     }
 
     /// <summary>
