@@ -9,11 +9,17 @@ namespace Tests;
 public class LoggingMiddlewareTests
 {
     /// <summary>
-    /// The app answers each request with its path and body, behind the request logging.
+    /// The app answers each request with its path and body, behind the request logging. "/throw"
+    /// throws, and the handler in front of the logging answers "handled".
     /// </summary>
     private static Task<WebApplication> StartApp() => LocalServer.StartAsync(app =>
     {
         TestLog.Install();
+        app.Use(async (context, next) =>
+        {
+            try { await next(); }
+            catch (InvalidOperationException) { await context.Response.WriteAsync("handled"); }
+        });
         app.UseLoggingMiddleware(options => options
             .Exclude(ExcludeParam.RequestHeader, "X-Secret", ExcludeAction.Replace, "***")
             .Exclude(ExcludeParam.RequestHeader, "X-Drop", ExcludeAction.Remove)
@@ -25,6 +31,8 @@ public class LoggingMiddlewareTests
         app.Run(async context =>
         {
             var body = await new StreamReader(context.Request.Body).ReadToEndAsync();
+            if (context.Request.Path.StartsWithSegments("/throw"))
+                throw new InvalidOperationException();
             if (context.Request.Path.StartsWithSegments("/fail"))
                 context.Response.StatusCode = 500;
             await context.Response.WriteAsync(context.Request.Path + " " + body);
@@ -100,5 +108,24 @@ public class LoggingMiddlewareTests
 
         var line = Assert.Single(Logged(path));
         Assert.Equal((Serilog.Events.LogEventLevel.Error, "500"), (line.Level, TestLog.Text(line, "StatusCode")));
+    }
+
+    [Fact]
+    public async Task A_handler_in_front_still_answers_when_the_pipeline_throws()
+    {
+        await using var app = await StartApp();
+
+        Assert.Equal("handled", await Post(app, "/throw", "{}"));
+    }
+
+    [Fact]
+    public async Task A_body_that_cannot_be_fully_masked_is_logged_empty()
+    {
+        var path = "/api/users/" + Guid.NewGuid().ToString("N");
+        await using var app = await StartApp();
+
+        await Post(app, path, "{\"Password\":\"p\",\"password\":\"q\"}");
+
+        Assert.Equal("", TestLog.Text(Assert.Single(Logged(path)), "Request"));
     }
 }

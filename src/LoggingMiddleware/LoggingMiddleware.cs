@@ -77,7 +77,16 @@ namespace LoggingMiddleware
                     // then copied to the real stream.
                     httpContext.Response.Body = swapStream;
 
-                    await _next(httpContext);
+                    try
+                    {
+                        await _next(httpContext);
+                    }
+                    finally
+                    {
+                        // Restored even when the pipeline throws, so an error handler upstream can
+                        // still write its response.
+                        httpContext.Response.Body = originalResponseBody;
+                    }
 
                     // The status is known only once the pipeline has run.
                     statusCode = httpContext.Response.StatusCode;
@@ -134,7 +143,7 @@ namespace LoggingMiddleware
                               httpContext.User?.Claims?.SingleOrDefault(x => x.Type == "userId")?.Value,
                               requestPath,
                               ConstructQueryString(urlQuery),
-                              httpContext.Connection.RemoteIpAddress.MapToIPv4().ToString(),
+                              httpContext.Connection.RemoteIpAddress?.MapToIPv4().ToString(),
                               requestBodyLog,
                               statusCode,
                               elapsedMs,
@@ -383,8 +392,8 @@ namespace LoggingMiddleware
             JObject? jsonObject = null;
 
             // Only a JSON object body is filtered. Arrays, form data, plain text or a parse error
-            // leave the body unchanged. If masking fails after parsing, the partly masked object
-            // is still serialized.
+            // leave the body unchanged. If masking fails after parsing, the body is logged empty,
+            // so no partly masked value reaches the log.
             if (excludeData.ContainsKey(ExcludeParam.RequestBody) && !string.IsNullOrEmpty(body))
             {
                 try
@@ -415,7 +424,11 @@ namespace LoggingMiddleware
                         }
                     });
                 }
-                catch (Exception) { }
+                catch (Exception)
+                {
+                    if (jsonObject != null)
+                        return string.Empty;
+                }
             }
 
             return jsonObject == null ? body : JsonConvert.SerializeObject(jsonObject);
@@ -454,7 +467,11 @@ namespace LoggingMiddleware
                         }
                     });
                 }
-                catch (Exception) { }
+                catch (Exception)
+                {
+                    if (jsonObject != null)
+                        return string.Empty;
+                }
             }
             return jsonObject == null ? body : JsonConvert.SerializeObject(jsonObject);
         }
