@@ -65,6 +65,8 @@ public class HttpHelperTests
         Assert.Equal(HttpStatusCode.OK, http.GetStatusCode);
         using var bare = new HttpHelper("", new JsonCallFormatter(), null);
         Assert.Contains("\"PUT\"", await bare.CallAsync(app.Url() + "/items", new Input("m"), HttpMethod.PUT, "application/json"));
+        Assert.Equal("/items", (await bare.CallAsync<Input, Echo>(app.Url() + "/items", new Input("p"), HttpMethod.POST, "application/json", null, null)).Path);
+        Assert.Equal("http://h/a/b/c", RequestPath.Combine("http://h/", "/a/", "b", "c"));
 
         var queried = await http.CallAsync<Input, Echo>("items", new Input("q"), HttpMethod.GET, "application/json", null, null);
         Assert.Equal(("/items", "?Name=q"), (queried.Path, queried.Query));

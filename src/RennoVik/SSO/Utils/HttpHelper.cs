@@ -154,8 +154,8 @@ namespace RennoVik.SSO.Utils
 
         /// <summary>
         /// Builds the request URL from input: each ParamsOnlyValues value follows the endpoint after a "/", any
-        /// other type becomes "?Name=Value&amp;..." from its public properties. Values are appended
-        /// as given.
+        /// other type becomes "?Name=Value&amp;..." from its public properties. Path values are
+        /// appended as given, query values URL-encoded.
         /// </summary>
         private async Task<HttpResponseMessage> CallGetAsync<TIn>(string endpoint, TIn input)
         {
@@ -176,12 +176,11 @@ namespace RennoVik.SSO.Utils
                 {
                     // Reads properties of the declared TIn, not of the runtime type.
                     querasdtring = typeof(TIn).GetProperties()
-                        .Select(p => $"{p.Name}={typeof(TIn).GetProperty(p.Name)?.GetValue(input, null)}");
+                        .Select(p => $"{p.Name}={WebUtility.UrlEncode(typeof(TIn).GetProperty(p.Name)?.GetValue(input, null)?.ToString())}");
                     querystring = querasdtring != null ? "?" + string.Join("&", querasdtring) : string.Empty;
                 }
             }
-            // Combine skips an empty first path together with its successor, so an empty base URL
-            // is handled here by using the endpoint alone.
+            // An empty base URL means the endpoint alone.
             var combine = string.IsNullOrEmpty(baseUrl) ? endpoint : RequestPath.Combine(baseUrl, endpoint);
             if (!string.IsNullOrEmpty(querystring))
             {
@@ -467,7 +466,7 @@ namespace RennoVik.SSO.Utils
         }
 
         /// <summary>
-        /// Pairs are joined as given, without encoding: {a:1, b:2} gives "a=1&amp;b=2". A null
+        /// Keys and values are URL-encoded, then joined: {a:1, b:2} gives "a=1&amp;b=2". A null
         /// dictionary throws NullReferenceException.
         /// </summary>
         private string BuildQuerystring(IDictionary<string, string> querystringParams)
@@ -475,7 +474,7 @@ namespace RennoVik.SSO.Utils
             var items = new List<string>();
             foreach (var item in querystringParams)
             {
-                items.Add(item.Key + "=" + item.Value);
+                items.Add(WebUtility.UrlEncode(item.Key) + "=" + WebUtility.UrlEncode(item.Value));
             }
             return string.Join("&", items);
         }
@@ -508,13 +507,13 @@ namespace RennoVik.SSO.Utils
 
             var builder = new StringBuilder();
 
-            for (int i = 0; i < paths.Length - 1; i++)
+            // Each non-empty part is added once, so an empty base URL leaves just the endpoint.
+            for (int i = 0; i < paths.Length; i++)
             {
                 if (!String.IsNullOrEmpty(paths[i]))
                 {
                     var item1 = paths[i];
-                    var item2 = paths[i + 1];
-                    builder.AppendFormat("{0}/{1}", item1.TrimStartEnd('/'), item2.TrimStartEnd('/'));
+                    builder.AppendFormat("{0}/", item1.TrimStartEnd('/'));
                 }
             }
 
