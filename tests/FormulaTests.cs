@@ -23,6 +23,7 @@ public class FormulaTests
 
         Assert.False(FormulaExtension.EvaluateExpression("MATH>=70 AND ENG>=C", results).Item1);
         Assert.False(FormulaExtension.EvaluateExpression("MATH>=50 AND ENG>=A", results).Item1);
+        Assert.True(FormulaExtension.EvaluateExpression("MATH>=5 AND MATH>=50", results).Item1);
     }
 
     [Fact]
@@ -49,6 +50,7 @@ public class FormulaTests
         Assert.Equal("NOT PHYS", FormulaExtension.OldValidFormula("not phys").message);
         Assert.False(FormulaExtension.OldValidFormula("(MATH>=50 AND ENG").valid);
         Assert.False(FormulaExtension.OldValidFormula("MATH>=50 AND NOT ENG").valid);
+        Assert.Equal("MATH101 value must be 0-100", FormulaExtension.OldValidFormula("MATH101>=150").message);
     }
 
     [Fact]

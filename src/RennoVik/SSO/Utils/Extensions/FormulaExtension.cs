@@ -363,7 +363,7 @@ namespace RennoVik.SSO.Utils.Extensions
 
             sb.Clear().Append(replacementFormula);
 
-            var pattern = new Regex(@"(\d*[A-Za-z]+)(?:\s*([><=]+)\s*([A-Za-z0-9+-]+))?", RegexOptions.IgnoreCase);
+            var pattern = new Regex(@"(\d*[A-Za-z]+\w*)(?:\s*([><=]+)\s*([A-Za-z0-9+-]+))?", RegexOptions.IgnoreCase);
 
             var matches = pattern.Matches(sb.ToString());
             var nonCompliantVariables = matches
@@ -494,6 +494,8 @@ namespace RennoVik.SSO.Utils.Extensions
 
                 var pattern = new Regex(@"([\d]*\w+)(?:\s*([><=]+)\s*(\w+[+-]?))?");
                 var matches = pattern.Matches(formula);
+                // How far the text has shifted from the match positions through earlier replacements.
+                var offset = 0;
 
                 foreach (Match match in matches)
                 {
@@ -524,8 +526,10 @@ namespace RennoVik.SSO.Utils.Extensions
                     booleanSnapshot[variable + operatorValue + compareValue] = result;
 
                     // Each condition becomes a literal, so "(A>=50&&B)||C" ends up as
-                    // "(true&&false)||true" before evaluation.
-                    formula = formula.Replace(match.Value, result.ToString().ToLower());
+                    // "(true&&false)||true" before evaluation. Only the match's own text is
+                    // replaced, so "A>=5" leaves a later "A>=50" alone.
+                    formula = formula.Remove(match.Index + offset, match.Length).Insert(match.Index + offset, result.ToString().ToLower());
+                    offset += result.ToString().Length - match.Length;
                 }
 
                 try
