@@ -20,6 +20,12 @@ public class CsvTests
         public decimal? Score { get; set; }
     }
 
+    public class Account
+    {
+        public int UserId { get; set; }
+        public int Id { get; set; }
+    }
+
     private static Stream Csv(string text) => new MemoryStream(Encoding.UTF8.GetBytes(text));
 
     [Fact]
@@ -39,5 +45,7 @@ public class CsvTests
         var rows = Csv("Id;Years;Name;Note\n1;40;Cem;x\n").CsvToList<Row>(new Dictionary<string, string> { ["Years"] = "Age", ["Id"] = "Score" }, startColumnOffset: 1, delimeter: ';');
 
         Assert.Equal((40, null, (decimal?)null), (rows[0].Age, rows[0].Name, rows[0].Score));
+        var account = Csv("UserId,Id\n5,9\n").CsvToList<Account>().Single();
+        Assert.Equal((5, 9), (account.UserId, account.Id));
     }
 }

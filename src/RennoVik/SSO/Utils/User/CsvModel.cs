@@ -95,10 +95,11 @@ namespace RennoVik.SSO.Utils.User
                         var dr = lines.ElementAt(rowIndex).Split(delimeter)[column.Index];
                         var cellValue = (dr ?? string.Empty).ToString().Trim();
 
-                        // Matching uses Contains, not equality, and takes the first property
-                        // found: a header "Id" also matches "UserId" if that comes first. Property
-                        // names are tried before display names.
-                        var prop = string.IsNullOrWhiteSpace(column.MappedTo) ? null : props.FirstOrDefault(p => p.Name.Trim().Contains(column.MappedTo));
+                        // A property named exactly as the header wins; otherwise matching uses
+                        // Contains and takes the first property found, so a header "Id" still
+                        // matches "UserId" when no "Id" exists. Property names are tried before
+                        // display names.
+                        var prop = string.IsNullOrWhiteSpace(column.MappedTo) ? null : props.FirstOrDefault(p => p.Name.Trim() == column.MappedTo) ?? props.FirstOrDefault(p => p.Name.Trim().Contains(column.MappedTo));
                         if (prop == null && !string.IsNullOrWhiteSpace(column.MappedTo))
                         {
                             prop = props.FirstOrDefault(p => p.HasDisplayName ?
