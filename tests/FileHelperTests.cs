@@ -13,6 +13,8 @@ public class FileHelperTests : IDisposable
     {
         public string Name { get; set; }
         public List<Course> Parts { get; set; } = new();
+        public byte[] Logo { get; set; }
+        public List<string> Tags { get; set; }
     }
 
     private readonly string root = Path.Combine(Path.GetTempPath(), "files-" + Guid.NewGuid().ToString("N"));
@@ -93,12 +95,13 @@ public class FileHelperTests : IDisposable
     [Fact]
     public void CloneEntity_copies_the_graph_with_every_id_reset()
     {
-        var course = new Course { Id = 1, Name = "c", Parts = { new Course { Id = 2, Name = "p" } } };
+        var course = new Course { Id = 1, Name = "c", Parts = { new Course { Id = 2, Name = "p" } }, Logo = new byte[] { 7 }, Tags = new() { "t" } };
 
         var clone = course.CloneEntity();
         var copy = course.Clone();
 
         Assert.Equal((0, "c", 0, "p"), (clone.Id, clone.Name, clone.Parts[0].Id, clone.Parts[0].Name));
+        Assert.Equal(((byte)7, "t"), (clone.Logo.Single(), clone.Tags[0]));
         Assert.Equal((1, 2), (copy.Id, copy.Parts[0].Id));
         Assert.NotSame(course.Parts[0], copy.Parts[0]);
     }

@@ -276,7 +276,8 @@ namespace RennoVik.SSO.Utils.Files
             // Рекурсивно обходим все свойства
             foreach (var prop in type.GetProperties())
             {
-                if (!prop.CanRead)
+                // Indexers such as List<T>.Item cannot be read without an index.
+                if (!prop.CanRead || prop.GetIndexParameters().Length > 0)
                     continue;
 
                 var value = prop.GetValue(obj);
@@ -285,10 +286,10 @@ namespace RennoVik.SSO.Utils.Files
                     continue;
 
                 // Если коллекция, перебираем элементы
-                if (value is IEnumerable<object> enumerable)
+                if (value is System.Collections.IEnumerable enumerable && !(value is string))
                 {
-                    // Reached only for collections of reference types, which match
-                    // IEnumerable<object> through covariance.
+                    // Any collection, arrays of value types included, so an array is never walked
+                    // as an object (its SyncRoot is the array itself).
                     foreach (var item in enumerable)
                     {
                         ResetIds(item);
