@@ -39,5 +39,7 @@ public class DateTimeTests
 
         Assert.Equal("[\"2024-01-02 15:00\",null]", JsonConvert.SerializeObject(new DateTime?[] { new DateTime(2024, 1, 2, 10, 0, 0, DateTimeKind.Utc), null }, settings));
         Assert.Throws<NotSupportedException>(() => JsonConvert.DeserializeObject<DateTime>("\"2024-01-02 15:00\"", settings));
+        var defaults = new JsonSerializerSettings { Converters = { new DateTimeConverter(() => new UserCultureInfo()) } };
+        Assert.Equal("\"2/1/2024 15:00:00\"", JsonConvert.SerializeObject(new DateTime(2024, 1, 2, 10, 0, 0, DateTimeKind.Utc), defaults));
     }
 }

@@ -64,8 +64,7 @@ namespace RennoVik.SSO.Utils.Localization
             var context = UserCulture();
             var time = Convert.ToDateTime(value);
             // ConvertTime treats an Unspecified Kind as server local time, so values should be
-            // Utc. hh is a 12-hour clock and the format has no AM/PM part, so 14:07:09 and
-            // 02:07:09 print alike.
+            // Utc.
             writer.WriteValue(TimeZoneInfo.ConvertTime(time, context.TimeZone).ToString(context.DateTimeFormat));
             writer.Flush();
         }
@@ -143,7 +142,7 @@ namespace RennoVik.SSO.Utils.Localization
             // The IANA id is resolved through TZConvert, so it works on both Windows and Linux
             // hosts.
             TimeZone = TimeZoneConverter.TZConvert.GetTimeZoneInfo("Asia/Yekaterinburg");
-            DateTimeFormat = "d/M/yyyy hh:mm:ss";
+            DateTimeFormat = "d/M/yyyy HH:mm:ss";
         }
 
         public string DateTimeFormat { get; set; }
