@@ -11,7 +11,7 @@ public class ErrorCodeTests
         Assert.Equal(PlatformErrors.InvalidToken, GetStatus.GetPlatformErrors("InvalidTokenException"));
         Assert.Equal(PlatformErrors.GeneralError, GetStatus.GetPlatformErrors("NoSuchException"));
         Assert.Equal("Token is invalid.", PlatformErrorDescription.GetError(PlatformErrors.InvalidToken));
-        Assert.Throws<KeyNotFoundException>(() => PlatformErrorDescription.GetError(PlatformErrors.Exists));
+        Assert.Equal("NotFound", PlatformErrorDescription.GetError(PlatformErrors.NotFound));
 
         var error = Assert.Throws<CoreException>(() => CoreException.Throw(PlatformErrors.CacheLockFailed, "busy"));
         Assert.Equal((PlatformErrors.CacheLockFailed, "busy"), (error.Error, error.Message));

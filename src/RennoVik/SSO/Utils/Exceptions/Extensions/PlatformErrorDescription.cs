@@ -38,12 +38,11 @@ namespace RennoVik.SSO.Utils.Exceptions.Extensions
         }
 
         /// <summary>
-        /// The indexer throws KeyNotFoundException for a code with no entry, so every new enum
-        /// member needs its own line above.
+        /// A code with no entry above is described by its name, e.g. "NotFound".
         /// </summary>
         public static string GetError(PlatformErrors num)
         {
-            return _errorDescriptions[num];
+            return _errorDescriptions.TryGetValue(num, out var description) ? description : num.ToString();
         }
     }
 }
