@@ -1,6 +1,7 @@
 using Microsoft.Extensions.Caching.Memory;
 using RennoVik.SSO.Utils.Cache;
 using RennoVik.SSO.Utils.CacheHelpers;
+using RennoVik.SSO.Utils.Exceptions;
 
 namespace Tests;
 
@@ -44,12 +45,18 @@ public class CacheTests
     }
 
     [Fact]
-    public void A_failed_allocation_gives_no_item_and_frees_the_key()
+    public void A_failed_allocation_throws_and_frees_the_key_for_good()
     {
         var repository = new MemoryRepository<Counter>();
 
-        Assert.Null(repository.Get("k", key => null));
-        using var item = repository.Get("k", key => new Counter());
+        Assert.Throws<CoreException>(() => repository.Get("k", key => null));
+        var holder = repository.Get("k", key => new Counter());
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+        var next = Task.Run(() => repository.Get("k", key => new Counter()));
+        Assert.False(next.Wait(300));
+        holder.Dispose();
+        using var item = next.Result;
         Assert.NotNull(item.Item);
     }
 

@@ -58,8 +58,10 @@ namespace RennoVik.SSO.Utils.Cache
             }
             catch (Exception ex)
             {
-                // Released on failure, because the caller never gets an item to dispose.
+                // Released on failure, because the caller never gets an item to dispose. Marked
+                // disposed so the finalizer does not release it again.
                 ReleaseLock();
+                disposed = true;
                 throw ex;
             }
         }
@@ -67,7 +69,11 @@ namespace RennoVik.SSO.Utils.Cache
         private void Lock(object key)
         {
             if (!_lock.Wait(LockTimeout))
+            {
+                // Never held, so the finalizer must not release another caller's hold.
+                disposed = true;
                 throw new OperationFailedException("Cache lock failed!");
+            }
         }
         private void Lock()
         {

@@ -49,9 +49,9 @@ namespace RennoVik.SSO.Utils.Cache
             {
                 SemaphoreSlim outValue= null;
                 _locks.TryRemove(generatedKey,out outValue);
+                throw;
             }
 
-            // Null when MemItem construction threw, because the exception is swallowed above.
             return result;
         }
 
