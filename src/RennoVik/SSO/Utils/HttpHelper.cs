@@ -108,7 +108,7 @@ namespace RennoVik.SSO.Utils
                     break;
                 case HttpManager.AuthType.Endpoint:
                     var authEndpoint = auth as AuthEndpoint;
-                    var stringAifi = baseUrl + "/" + authEndpoint?.AuthUrl;
+                    var authUrl = baseUrl + "/" + authEndpoint?.AuthUrl;
                     await Task.Delay(1);
                     break;
                 default:
@@ -160,7 +160,7 @@ namespace RennoVik.SSO.Utils
         private async Task<HttpResponseMessage> CallGetAsync<TIn>(string endpoint, TIn input)
         {
             var querystring = string.Empty;
-            IEnumerable<string> querasdtring = null;
+            IEnumerable<string> queryValues = null;
             if (input != null)
             {
                 // Compares generic definitions, so any declared IEnumerable<T> matches; for T
@@ -169,15 +169,15 @@ namespace RennoVik.SSO.Utils
                 if (typeof(TIn).IsGenericType && typeof(TIn).GetGenericTypeDefinition() ==
                     typeof(IEnumerable<ParamsOnlyValues>).GetGenericTypeDefinition())
                 {
-                    querasdtring = (input as IEnumerable<ParamsOnlyValues>)?.Select(s => s.Value);
-                    querystring = querasdtring != null ? string.Concat(querasdtring.Select(s => "/" + s)) : string.Empty;
+                    queryValues = (input as IEnumerable<ParamsOnlyValues>)?.Select(s => s.Value);
+                    querystring = queryValues != null ? string.Concat(queryValues.Select(s => "/" + s)) : string.Empty;
                 }
                 else
                 {
                     // Reads properties of the declared TIn, not of the runtime type.
-                    querasdtring = typeof(TIn).GetProperties()
+                    queryValues = typeof(TIn).GetProperties()
                         .Select(p => $"{p.Name}={WebUtility.UrlEncode(typeof(TIn).GetProperty(p.Name)?.GetValue(input, null)?.ToString())}");
-                    querystring = querasdtring != null ? "?" + string.Join("&", querasdtring) : string.Empty;
+                    querystring = queryValues != null ? "?" + string.Join("&", queryValues) : string.Empty;
                 }
             }
             // An empty base URL means the endpoint alone.
@@ -312,17 +312,14 @@ namespace RennoVik.SSO.Utils
             {
                 try
                 {
-                    HttpResponseMessage res = null;
                     switch (method)
                     {
                         case HttpMethod.GET:
-                            res = await CallGetAsync(endpoint, input);
-                            response = res;
+                            response = await CallGetAsync(endpoint, input);
                             break;
                         case HttpMethod.POST:
-                            res = await client.PostAsync(RequestPath.Combine(baseUrl, endpoint),
+                            response = await client.PostAsync(RequestPath.Combine(baseUrl, endpoint),
                                 new StringContent(requestformatter?.Serialize(input) ?? formatter.Serialize(input), Encoding.UTF8, mediaType));
-                            response = res;
                             break;
                         case HttpMethod.PUT:
                             break;
@@ -411,18 +408,18 @@ namespace RennoVik.SSO.Utils
            ICallFormatter responseformatter = null)
         {
             HttpResponseMessage res = null;
-            var jerz = string.IsNullOrEmpty(baseUrl) ? endpoint : RequestPath.Combine(baseUrl, endpoint);
+            var url = string.IsNullOrEmpty(baseUrl) ? endpoint : RequestPath.Combine(baseUrl, endpoint);
             switch (method)
             {
                 case HttpMethod.GET:
                     res = await CallGetAsync(endpoint, input);
                     break;
                 case HttpMethod.POST:
-                    res = await client.PostAsync(jerz,
+                    res = await client.PostAsync(url,
                         new StringContent(requestformatter?.Serialize(input) ?? formatter.Serialize(input), Encoding.UTF8, mediaType));
                     break;
                 case HttpMethod.PUT:
-                    res = await client.PutAsync(jerz,
+                    res = await client.PutAsync(url,
                         new StringContent(requestformatter?.Serialize(input) ?? formatter.Serialize(input), Encoding.UTF8, mediaType));
                     break;
 
@@ -512,8 +509,7 @@ namespace RennoVik.SSO.Utils
             {
                 if (!String.IsNullOrEmpty(paths[i]))
                 {
-                    var item1 = paths[i];
-                    builder.AppendFormat("{0}/", item1.TrimStartEnd('/'));
+                    builder.AppendFormat("{0}/", paths[i].TrimStartEnd('/'));
                 }
             }
 
