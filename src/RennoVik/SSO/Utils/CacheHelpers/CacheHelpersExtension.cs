@@ -14,8 +14,8 @@ namespace RennoVik.SSO.Utils.CacheHelpers
         {
             if (entity != null)
             {
-                var chacheKey = _memoryCache.GetCacheKey(entity);
-                _memoryCache.Set(chacheKey, entity, new MemoryCacheEntryOptions().SetAbsoluteExpiration(TimeSpan.FromMinutes(15)));
+                var cacheKey = _memoryCache.GetCacheKey(entity);
+                _memoryCache.Set(cacheKey, entity, new MemoryCacheEntryOptions().SetAbsoluteExpiration(TimeSpan.FromMinutes(15)));
             }
         }
 
@@ -23,8 +23,7 @@ namespace RennoVik.SSO.Utils.CacheHelpers
         {
             if (entity != null)
             {
-                var chacheKey = key;
-                _memoryCache.Set(chacheKey, entity, new MemoryCacheEntryOptions().SetAbsoluteExpiration(TimeSpan.FromMinutes(15)));
+                _memoryCache.Set(key, entity, new MemoryCacheEntryOptions().SetAbsoluteExpiration(TimeSpan.FromMinutes(15)));
             }
         }
 
@@ -57,14 +56,12 @@ namespace RennoVik.SSO.Utils.CacheHelpers
         /// </summary>
         public static string GetCacheKey(this IMemoryCache _memoryCache, Type objType, object id, int? languageId = null)
         {
-            var id1 = id;
-            var languageId1 = languageId;
-            if (id1 == null && languageId1 != null)
+            if (id == null && languageId != null)
             {
-                id1 = languageId1;
-                languageId1 = null;
+                id = languageId;
+                languageId = null;
             }
-            return objType.ToString() + id1?.ToString() + ((languageId1 != null) ? "_" + languageId1.ToString() : "");
+            return objType.ToString() + id?.ToString() + ((languageId != null) ? "_" + languageId.ToString() : "");
         }
     }
 }
