@@ -96,8 +96,7 @@ public abstract class MessageProcessingBaseService<TRequest, TResponse> : Backgr
 
     private void Channel_CallbackException(object? sender, CallbackExceptionEventArgs e)
     {
-        var t = CallbackExceptionEventArgs.Build(e.Exception, e.Detail);
-        logger.LogError(t.Exception, string.Empty);
+        logger.LogError(e.Exception, string.Empty);
     }
 
     /// <summary>
@@ -119,7 +118,7 @@ public abstract class MessageProcessingBaseService<TRequest, TResponse> : Backgr
         try
         {
             var exchangeTypeString = EnumHelper<ExchangeTypeNames>.GetDisplayValue(exchangeType);
-            channel.ExchangeDeclare(exchangeName, exchangeTypeString, true, false, exchangeArgs?.ToStringObject() as IDictionary<string, object>);
+            channel.ExchangeDeclare(exchangeName, exchangeTypeString, true, false, exchangeArgs?.ToStringObject());
 
             IDictionary<string, object>? _queueArgs = new Dictionary<string, object>();
 
@@ -146,16 +145,16 @@ public abstract class MessageProcessingBaseService<TRequest, TResponse> : Backgr
             if (queueArgs is not null)
             {
 
-                _queueArgs = queueArgs.ToStringObject() as IDictionary<string, object>;
+                _queueArgs = queueArgs.ToStringObject();
             }
 
 
-            foreach (KeyValuePair<string, object> xx in deadLetterArg)
-                _queueArgs!.TryAdd(xx.Key, xx.Value);
+            foreach (KeyValuePair<string, object> arg in deadLetterArg)
+                _queueArgs!.TryAdd(arg.Key, arg.Value);
 
 
             channel.QueueDeclare(queueName, durable: true, exclusive: false, autoDelete: false, arguments: _queueArgs);
-            channel.QueueBind(queueName, exchangeName, routeKey, queueBindArgs?.ToStringObject() as IDictionary<string, object>);
+            channel.QueueBind(queueName, exchangeName, routeKey, queueBindArgs?.ToStringObject());
         }
         catch (Exception)
         {
@@ -284,10 +283,10 @@ public abstract class MessageProcessingBaseService<TRequest, TResponse> : Backgr
                 this.BasicProperties.Headers!.TryAdd(EnumHelper<BasicPropertiesNames>.GetStringValue(BasicPropertiesNames.RetryCount), retry);
             }
 
-            int x = GetRetryCount();
-            if (x > 0)
+            int retryCount = GetRetryCount();
+            if (retryCount > 0)
             {
-                SetRetryCount(--x); // Decrement retryCount for next retry
+                SetRetryCount(--retryCount); // Decrement retryCount for next retry
                 // Confirm mode is enabled on the consumer's channel so the republish can be
                 // awaited.
                 sender.Model.ConfirmSelect();

@@ -10,17 +10,17 @@ namespace AsyncHandlerManager.RMQProvider.Options
     {
         private readonly RabbitOptionCollection parentOptionCollection;
 
-        internal readonly List<RabbitPubSubOption> publisherOptions = new List<RabbitPubSubOption>();
+        internal readonly List<RabbitPubSubOption> subscriberOptions = new List<RabbitPubSubOption>();
 
         internal SubscriberOptionCollection(RabbitOptionCollection optionCollection)
         {
             parentOptionCollection = optionCollection;
         }
 
-        public SubscriberOptionCollection AddOption(RabbitPubSubOption publisherOption)
+        public SubscriberOptionCollection AddOption(RabbitPubSubOption subscriberOption)
         {
             // Appends as given; duplicate options are kept.
-            publisherOptions.Add(publisherOption);
+            subscriberOptions.Add(subscriberOption);
             return this;
         }      
 

@@ -30,8 +30,7 @@ namespace AsyncHandlerManager.RMQProvider.Pools
                 VirtualHost = rabbitOption.VHost
             };
             // The client-provided name tags the connection as a publisher for this virtual host.
-            IConnection CreateConnection = factory.CreateConnection("Publisher: " + rabbitOption.VHost);
-            return CreateConnection;
+            return factory.CreateConnection("Publisher: " + rabbitOption.VHost);
         }
         public IModel Create()
         {
