@@ -556,12 +556,10 @@ namespace LoggingMiddleware
         {
             var request = httpContext.Request;
 
-            var result = Log
+            return Log
                 .ForContext("RequestHeaders", request.Headers.Where(h => HeaderWhitelist.Contains(h.Key)).ToDictionary(h => h.Key, h => h.Value.ToString()), destructureObjects: true)
                 .ForContext("RequestHost", request.Host)
                 .ForContext("RequestProtocol", request.Protocol);
-
-            return result;
         }
 
         private static double GetElapsedMilliseconds(long start, long stop)
