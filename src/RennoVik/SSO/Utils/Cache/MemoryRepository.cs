@@ -47,8 +47,7 @@ namespace RennoVik.SSO.Utils.Cache
             }
             catch (Exception)
             {
-                SemaphoreSlim outValue= null;
-                _locks.TryRemove(generatedKey,out outValue);
+                _locks.TryRemove(generatedKey, out _);
                 throw;
             }
 

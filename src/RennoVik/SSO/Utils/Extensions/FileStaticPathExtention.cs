@@ -13,9 +13,9 @@ namespace RennoVik.SSO.Utils.Extensions
         {
             return FileHelper.CreatePublicStaticPath(string.Format(directory, new object[] {
                  id,
-                 id2??id2,
-                 id3??id3,
-                 id4??id4
+                 id2,
+                 id3,
+                 id4
             }), AppSettings.Files.RootPath, fileName);
         }
     }

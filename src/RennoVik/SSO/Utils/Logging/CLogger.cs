@@ -181,7 +181,7 @@ namespace RennoVik.SSO.Utils.Logging
                 foreach (StackFrame stackFrame in frames)
                 {
                     declaringType = stackFrame.GetMethod().DeclaringType;
-                    if (declaringType != (Type)null && declaringType != typeof(CLogger))
+                    if (declaringType != null && declaringType != typeof(CLogger))
                     {
                         return declaringType;
                     }
