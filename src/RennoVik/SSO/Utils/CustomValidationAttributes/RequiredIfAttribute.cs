@@ -22,13 +22,12 @@ namespace RennoVik.SSO.Utils.CustomValidationAttributes
         {
             object instance = context.ObjectInstance;
             // A missing property reads as null, so the rule is skipped.
-            object type = instance.GetType().GetProperty(PropertyName)?.GetValue(instance, null);
+            object propertyValue = instance.GetType().GetProperty(PropertyName)?.GetValue(instance, null);
 
             // Compared as strings, so an enum property matches a DesiredValue given as its name.
-            if (type?.ToString() == DesiredValue.ToString())
+            if (propertyValue?.ToString() == DesiredValue.ToString())
             {
-                ValidationResult result = base.IsValid(value, context);
-                return result;
+                return base.IsValid(value, context);
             }
             return ValidationResult.Success;
         }

@@ -18,7 +18,7 @@ namespace RennoVik.SSO.Utils.Extensions
             var i = -1;
             var myIndex = 0;
 
-            T? el1 = default;
+            T? movedItem = default;
             // Compares orders as they were before renumbering, so they must match the positions in
             // allList.
             var orderUp = change.DisplayOrder < parent.DisplayOrder;
@@ -47,7 +47,7 @@ namespace RennoVik.SSO.Utils.Extensions
                 }
                 else if (item.Id == change.Id)
                 {
-                    el1 = item;
+                    movedItem = item;
                     // The moved item takes no slot here; it gets myIndex after the loop.
                     i--;
                 }
@@ -57,8 +57,8 @@ namespace RennoVik.SSO.Utils.Extensions
                     updatedList.Add(item);
                 }
             }
-            el1.DisplayOrder = myIndex;
-            updatedList.Add(el1);
+            movedItem.DisplayOrder = myIndex;
+            updatedList.Add(movedItem);
             return updatedList;
         }
     }
