@@ -87,13 +87,13 @@ namespace RennoVik.SSO.Utils.User
                         });
                     }
                 }
-                for (int rowIndex = firstRow + (1); rowIndex < totalRowCount; rowIndex++)
+                for (int rowIndex = firstRow + 1; rowIndex < totalRowCount; rowIndex++)
                 {
                     var rowItem = new T();
                     csvMaps.ForEach(column =>
                     {
-                        var dr = lines.ElementAt(rowIndex).Split(delimeter)[column.Index];
-                        var cellValue = (dr ?? string.Empty).ToString().Trim();
+                        var rawValue = lines.ElementAt(rowIndex).Split(delimeter)[column.Index];
+                        var cellValue = (rawValue ?? string.Empty).Trim();
 
                         // A property named exactly as the header wins; otherwise matching uses
                         // Contains and takes the first property found, so a header "Id" still
@@ -116,58 +116,51 @@ namespace RennoVik.SSO.Utils.User
                             {
                                 // Failed parses give 0, false or an empty Guid rather than null,
                                 // even for nullable properties. Parsing uses the current culture.
-                                var val = !int.TryParse(cellValue, out var result)
+                                objValue = !int.TryParse(cellValue, out var result)
                                     ? 0
                                     : result;
-                                objValue = val;
                             }
                             else if (propertyType == typeof(short?) ||
                                 propertyType == typeof(short))
                             {
-                                var val = !short.TryParse(cellValue, out var result)
+                                objValue = !short.TryParse(cellValue, out var result)
                                     ? (short)0
                                     : result;
-                                objValue = val;
                             }
                             else if (propertyType == typeof(long?) ||
                                 propertyType == typeof(long))
                             {
-                                var val = !long.TryParse(cellValue, out var result)
+                                objValue = !long.TryParse(cellValue, out var result)
                                     ? 0
                                     : result;
-                                objValue = val;
                             }
                             else if (propertyType == typeof(decimal?) ||
                                 propertyType == typeof(decimal))
                             {
-                                var val = !decimal.TryParse(cellValue, out var result)
+                                objValue = !decimal.TryParse(cellValue, out var result)
                                     ? 0
                                     : result;
-                                objValue = val;
                             }
                             else if (propertyType == typeof(double?) ||
                                 propertyType == typeof(double))
                             {
-                                var val = !double.TryParse(cellValue, out var result)
+                                objValue = !double.TryParse(cellValue, out var result)
                                     ? 0
                                     : result;
-                                objValue = val;
                             }
                             else if (propertyType == typeof(bool?) ||
                                 propertyType == typeof(bool))
                             {
-                                var val = !bool.TryParse(cellValue, out var result)
+                                objValue = !bool.TryParse(cellValue, out var result)
                                     ? false
                                     : result;
-                                objValue = val;
                             }
                             else if (propertyType == typeof(Guid?) ||
                                 propertyType == typeof(Guid))
                             {
-                                var val = !Guid.TryParse(cellValue, out var result)
+                                objValue = !Guid.TryParse(cellValue, out var result)
                                     ? new Guid()
                                     : result;
-                                objValue = val;
                             }
                             else if (propertyType == typeof(DateTime?) ||
                                 propertyType == typeof(DateTime))
@@ -177,8 +170,7 @@ namespace RennoVik.SSO.Utils.User
                                     // The untrimmed cell is parsed, first as date text, then as a
                                     // serial number. On failure a DateTime gets MinValue and a
                                     // DateTime? stays null.
-                                    var parsedObj = DateTime.TryParse(dr, out var val) ? val: convertDateTime(double.Parse(dr));
-                                    objValue = parsedObj;
+                                    objValue = DateTime.TryParse(rawValue, out var val) ? val: convertDateTime(double.Parse(rawValue));
                                 }
                                 catch
                                 {
@@ -212,7 +204,7 @@ namespace RennoVik.SSO.Utils.User
                                 {
                                     // On failure the trimmed string is assigned instead, which
                                     // SetValue then rejects for any property type it does not fit.
-                                    objValue = Convert.ChangeType(dr, propertyType);
+                                    objValue = Convert.ChangeType(rawValue, propertyType);
                                 }
                                 catch
                                 {
