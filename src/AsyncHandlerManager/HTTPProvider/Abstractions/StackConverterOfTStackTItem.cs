@@ -30,7 +30,7 @@ namespace AsyncHandlerManager.HTTPProvider.Abstractions
         public override void Write(Utf8JsonWriter writer, TStack value, JsonSerializerOptions options)
         {
             writer.WriteStartArray();
-            foreach (TItem obj in (Stack<TItem>)(object) value)
+            foreach (TItem obj in value)
                 JsonSerializer.Serialize(writer, obj, options);
             writer.WriteEndArray();
         }
