@@ -1,5 +1,6 @@
 using AsyncHandlerManager.HTTPProvider.Options;
 using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Filters;
 using Microsoft.Extensions.DependencyInjection;
@@ -28,7 +29,7 @@ public class AsyncReceiver : Attribute, IAuthorizationFilter
         if (!context.HttpContext.RequestServices.GetServices<AsyncReceiverOptions>().Any(option => string.Equals(option.Scope, scope, StringComparison.InvariantCultureIgnoreCase)
                                                         && key is not null && string.Equals(key, option.Key, StringComparison.InvariantCultureIgnoreCase)))
         {
-            context.Result = new StatusCodeResult(403);
+            context.Result = new StatusCodeResult(StatusCodes.Status403Forbidden);
         }
 
     }
