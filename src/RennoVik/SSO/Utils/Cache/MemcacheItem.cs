@@ -97,7 +97,7 @@ namespace RennoVik.SSO.Utils.Cache
         {
             // Rewrites the value with a fresh lifetime. A rejected write throws before the item's
             // own Store runs.
-            if (!_mc.Set(_key.ToString(), _item, _cacheLifetime))
+            if (!_mc.Set(_key, _item, _cacheLifetime))
                 throw new OperationFailedException("cache write failed");
 
             _item.Store();

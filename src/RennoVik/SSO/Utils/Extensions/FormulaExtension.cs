@@ -332,7 +332,7 @@ namespace RennoVik.SSO.Utils.Extensions
 
                 if (match.Success)
                 {
-                    return (true, formula.Replace("!", "NOT ").ToString(), null);
+                    return (true, formula.Replace("!", "NOT "), null);
                 }
 
                 return (false, "TR_INCORRECT_FORMULA_EXC", null);
